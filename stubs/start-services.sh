@@ -30,6 +30,7 @@ SQL
 mariadb --socket="$socket" -u root obvezo <"$here/schema.sql"
 
 sed -i 's|^#\?Out .*|Out /var/spool/cups-pdf/out|' /etc/cups/cups-pdf.conf
+mkdir -p /var/spool/cups-pdf/out
 if ! lpstat -r 2>/dev/null | grep -q "is running"; then
   cupsd
   for _ in $(seq 30); do

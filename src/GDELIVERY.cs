@@ -145,6 +145,7 @@ namespace WPFExcelReport {
             // displayed WBBST table.
             dwWBBST = setUI.Tables["WBBST"].Clone().Rows.Add();
 
+            dwWBBST["FACTORY"] = dwABPOS["FACTORY"];
             dwWBBST["WBBLP"] =dwABPOS["WBBLP"];
             dwWBBST["WBBART"] = dwABPOS["WBBART"];
             dwWBBST["WBBVAR"] = dwABPOS["WBBVAR"];

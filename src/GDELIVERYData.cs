@@ -48,7 +48,7 @@ namespace WPFExcelReport
                 // dated today by the database clock match.
                 orlReadCommand.CommandText = "SELECT /* +FIRST_ROWS*/  (CASE WHEN lpad(substr(W.WBEWBUCHUHR,1,length(W.WBEWBUCHUHR)-4),4,'0')>'1200'  THEN 'PM' ELSE 'AM' END) AS WBEWBUCHUHR,   SUBSTR(C.LPBEZ,1,LENGTH(TRIM(C.LPBEZ))-6) AS FACTORY,  B.WBBART,B.WBBVAR,B.WBBFARBE,B.WBBDPART,B.WBBLP,  B.WBBISTKLG*0.001 AS MTR,B.WBBSTKNR  FROM WBBEW W, WBBST B, LAGPL C,WBBEW W1,LAGPL C1  WHERE W.WBEWMANDANT = B.WBBMANDANT  AND W.WBEWRWKRS = B.WBBRWKRS   AND W.WBEWRWLFD = B.WBBRWLFD  AND W.WBEWPOS = B.WBBPOS   AND W.WBEWMANDANT = C.LPMANDANT  AND W.WBEWLO = C.LPLO   AND W.WBEWLB = C.LPLB  AND W.WBEWLP = C.LPPLATZ   AND W.WBEWMANDANT = W1.WBEWMANDANT  AND W.WBEWJJJJ = W1.WBEWJJJJ   AND W.WBEWBELEG = W1.WBEWBELEG  AND W.WBEWRWLFD = W1.WBEWRWLFD   AND W.WBEWPOS = W1.WBEWPOS  AND W1.WBEWMANDANT = C1.LPMANDANT   AND W1.WBEWLO = C1.LPLO  AND W1.WBEWLB = C1.LPLB   AND C1.LPSTUFE = '2'  AND C1.LPLBKZ = 'L' AND W1.WBEWBS = '20'   AND W1.WBEWLB <> 'HZ' AND trim(W.WBEWFC) = 'YY04'  AND W.WBEWWAKZ = 'R' " +
                                      "  AND W.WBEWLB = 'HZ' AND B.WBBLB = 'HZ'   AND B.WBBART = :WBBART AND B.WBBVAR = :WBBVAR AND B.WBBFARBE = :WBBFARBE " +
-                                     "  AND B.WBBLP = :WBBLP AND B.WBBDPART = :WBBDPART " +
+                                     "  AND B.WBBLP = :WBBLP AND B.WBBDPART = :WBBDPART AND TRIM(SUBSTR(C.LPBEZ,1,LENGTH(TRIM(C.LPBEZ))-6)) = :FACTORY " +
                                      "  AND ((:WBBERLKZ = 'J' AND (CASE WHEN lpad(substr(W.WBEWBUCHUHR,1,length(W.WBEWBUCHUHR)-4),4,'0')>'1200'  THEN 'PM' ELSE 'AM' END) = :WBEWBUCHUHR) OR :WBBERLKZ = 'N')" +
                                      "   AND W.WBEWBS = '21' AND W.WBEWBUCHDAT = TO_CHAR(SYSDATE,'YYYYMMDD') ";
                 // Bound by name, so :WBBERLKZ, which appears twice, uses one parameter.
@@ -57,6 +57,8 @@ namespace WPFExcelReport
                 orlReadCommand.Parameters.Add("WBBFARBE", OracleType.NVarChar).Value = dwWBBST["WBBFARBE"].ToString();
                 orlReadCommand.Parameters.Add("WBBLP", OracleType.NVarChar).Value = dwWBBST["WBBLP"].ToString();
                 orlReadCommand.Parameters.Add("WBBDPART", OracleType.NVarChar).Value = dwWBBST["WBBDPART"].ToString();
+                // FACTORY comes decoded from the grid; encoded back to GB2312 bytes read as Latin-1, as LPBEZ is stored.
+                orlReadCommand.Parameters.Add("FACTORY", OracleType.NVarChar).Value = System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(System.Text.Encoding.GetEncoding("gb2312").GetBytes(dwWBBST["FACTORY"].ToString()));
                 orlReadCommand.Parameters.Add("WBBERLKZ", OracleType.NVarChar).Value = dwWBBST["WBBERLKZ"].ToString();
                 orlReadCommand.Parameters.Add("WBEWBUCHUHR", OracleType.NVarChar).Value = dwWBBST["WBEWBUCHUHR"].ToString();
                

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace WPFExcelReport.Tests
 {
-    /// <summary>Today's and yesterday's issues of two factories in the database stand-in.</summary>
+    /// <summary>Today's and yesterday's issues of three factories in the database stand-in; two share place A1.</summary>
     public class Warehouse
     {
         public Warehouse()
@@ -22,6 +22,7 @@ namespace WPFExcelReport.Tests
             Exec("DELETE FROM WBBEW"); Exec("DELETE FROM WBBST"); Exec("DELETE FROM LAGPL");
             Exec("INSERT INTO LAGPL VALUES ('00','01','HZ','A1',@p0,'1','H')", Gb2312("一分厂坯布仓"));
             Exec("INSERT INTO LAGPL VALUES ('00','01','HZ','B1',@p0,'1','H')", Gb2312("二分厂坯布仓"));
+            Exec("INSERT INTO LAGPL VALUES ('00','02','HZ','A1',@p0,'1','H')", Gb2312("三分厂坯布仓"));
             Exec("INSERT INTO LAGPL VALUES ('00','01','PB','P1','PB','2','L')");
             Issue(1, "R1", "A100", "A1", 125400, today, 9300000, "YY04");
             Issue(2, "R2", "A100", "A1", 100000, today, 12000000, "YY04");
@@ -29,6 +30,7 @@ namespace WPFExcelReport.Tests
             Issue(4, "R4", "A100", "A1", 70000, DateTime.Today.AddDays(-1).ToString("yyyyMMdd"), 10000000, "YY04");
             Issue(5, "R5", "A100", "A1", 70000, today, 10000000, "YY05");
             Issue(6, "R6", "A200", "B1", 80000, today, 14300000, "YY04");
+            Issue(7, "R7", "A100", "A1", 60000, today, 8000000, "YY04", "02");
         }
 
         static string Gb2312(string text)
@@ -37,10 +39,10 @@ namespace WPFExcelReport.Tests
         }
 
         /// <summary>A roll in the issue store (booking 21) with its booking from the greige store (20).</summary>
-        static void Issue(int pos, string roll, string article, string place, int length, string date, int time, string fc)
+        static void Issue(int pos, string roll, string article, string place, int length, string date, int time, string fc, string site = "01")
         {
             Exec("INSERT INTO WBBST VALUES ('00','01',1,@p0,@p1,'3','12','B1','HZ',@p2,@p3,@p4,'N')", pos, article, place, roll, length);
-            Exec("INSERT INTO WBBEW VALUES ('00',2026,@p0,'01',1,@p1,'21','01','HZ',@p2,@p3,'R',@p4,@p5)", "B" + pos, pos, place, fc, date, time);
+            Exec("INSERT INTO WBBEW VALUES ('00',2026,@p0,'01',1,@p1,'21',@p2,'HZ',@p3,@p4,'R',@p5,@p6)", "B" + pos, pos, site, place, fc, date, time);
             Exec("INSERT INTO WBBEW VALUES ('00',2026,@p0,'01',1,@p1,'20','01','PB','P1','YY04','R',@p2,@p3)", "B" + pos, pos, date, time);
         }
 
@@ -110,7 +112,7 @@ namespace WPFExcelReport.Tests
                 .Select(r => string.Join("|", r["FACTORY"], r["WBBART"], r["WBBLP"], r["WBEWBUCHUHR"], Convert.ToDouble(r["MTR"]), r["PCNUM"]))
                 .OrderBy(r => r).ToArray();
             // 0930 and exactly 1200 are AM, 1201 is PM; yesterday's roll and the one booked under YY05 are left out.
-            Assert.Equal(new[] { "一分厂|A100|A1|AM|225.4|2", "一分厂|A100|A1|PM|50|1", "二分厂|A200|B1|PM|80|1" }, rows);
+            Assert.Equal(new[] { "一分厂|A100|A1|AM|225.4|2", "一分厂|A100|A1|PM|50|1", "三分厂|A100|A1|AM|60|1", "二分厂|A200|B1|PM|80|1" }, rows);
         }
 
         [Fact]
@@ -120,12 +122,12 @@ namespace WPFExcelReport.Tests
             DataSet setUI = Query(data);
             setUI.Tables.Add("WBBST");
             Shape(data, setUI, "WBBST", " SELECT '' AS FACTORY,WBBART,WBBVAR,WBBFARBE,WBBDPART,WBBLP,  WBBISTKLG,WBBSTKNR,'' AS WBEWBUCHUHR,WBBERLKZ  FROM WBBST WHERE 1=2 ");
-            DataRow dwABPOS = setUI.Tables["WBBEW"].Select("WBBART = 'A100' AND WBEWBUCHUHR = 'AM'")[0];
+            DataRow dwABPOS = setUI.Tables["WBBEW"].Select("FACTORY = '一分厂' AND WBBART = 'A100' AND WBEWBUCHUHR = 'AM'")[0];
             Func<string, string[]> rolls = erlkz =>
             {
                 // As ReloadWBBST builds its parameter row from the selected group.
                 DataRow dwWBBST = setUI.Tables["WBBST"].Clone().Rows.Add();
-                foreach (string column in new[] { "WBBLP", "WBBART", "WBBVAR", "WBBFARBE", "WBBDPART", "WBEWBUCHUHR" })
+                foreach (string column in new[] { "FACTORY", "WBBLP", "WBBART", "WBBVAR", "WBBFARBE", "WBBDPART", "WBEWBUCHUHR" })
                     dwWBBST[column] = dwABPOS[column];
                 dwWBBST["WBBERLKZ"] = erlkz;
                 DataSet ds = data.GetWBBST(dwWBBST);

@@ -79,11 +79,12 @@ namespace WPFExcelReport
         }
 
         /// <summary>
-        /// Prints the filled rows of the sheet being written on the default printer, each cell at its
-        /// column; the sheet name and preview are not looked at.
+        /// Prints the filled rows of the sheet sheetName on the default printer, each cell at its
+        /// column; preview is not looked at.
         /// </summary>
         public void PrintOut(string sheetName, int copies, bool preview)
         {
+            ISheet sheet = book.GetSheet(sheetName);
             List<IRow> rows = new List<IRow>();
             for (int row = 0; row <= sheet.LastRowNum; row++)
             {

@@ -181,7 +181,7 @@ namespace WPFExcelReport
                 if (PrintType == "DirectPrint")
                 {
                     // Printed before Save and Close, while the workbook is still open.
-                    exAgent.PrintOut("Shee1", 1, false);
+                    exAgent.PrintOut(SheetNameByOrderNo, 1, false);
                 }
                 exAgent.Save("");
                 exAgent.Close();

@@ -51,9 +51,9 @@ namespace WPFExcelReport
             this.strCompany = dicParamater["Company"].ToString().Trim();
             this.strExcelFile = dicParamater["ExcelFile"].ToString().Trim();
             DateCurrent = System.DateTime.Now.Year.ToString() + "年" + System.DateTime.Now.Month.ToString() + "月" + System.DateTime.Now.Day.ToString() + "日";
-            // Month and day are not zero-padded, so single-digit parts make a shorter string.
+            // Month and day are zero-padded, so each day has its own string.
             // ORDERNO adds the short time without colons, in the current culture's format.
-            DATE = System.DateTime.Now.Year.ToString() + System.DateTime.Now.Month.ToString() + System.DateTime.Now.Day.ToString();
+            DATE = System.DateTime.Now.Year.ToString() + System.DateTime.Now.Month.ToString("00") + System.DateTime.Now.Day.ToString("00");
             ORDERNO = DATE + System.DateTime.Now.ToShortTimeString().Replace(":","");
         }
         /// <summary>
@@ -82,8 +82,8 @@ namespace WPFExcelReport
                     SERIALNO = drWBBD["WBBSTKNR"].ToString().Trim();
                     MTR = drWBBD["MTR"].ToString();
 
-                    // Rounded to one decimal. An empty or non-numeric MTR throws, and the rest of
-                    // the rolls are not written.
+                    // Rounded to one decimal. An empty or non-numeric MTR throws, and the note is
+                    // neither printed nor saved.
                     MTR_value = Math.Round(Convert.ToDecimal(MTR), 1);
                     currentRow = currentRow + 1;
 
@@ -134,6 +134,7 @@ namespace WPFExcelReport
             catch (Exception ex)
             {
                 Tracer.Error(ex.StackTrace, ex);
+                throw;
             }
         }
 

@@ -72,7 +72,7 @@ namespace WPFExcelReport.Tests
             Assert.StartsWith("A100-12-3-B1-", sheet.SheetName);
             Assert.Equal(new[] { "NOTE45", "A100-12-3", "B1" }, new[] { 1, 6, 11 }.Select(c => Cell(sheet, 8, c).StringCellValue));
             Assert.Equal(DateTime.Now.Year + "年" + DateTime.Now.Month + "月" + DateTime.Now.Day + "日", Cell(sheet, 5, 23).StringCellValue);
-            Assert.StartsWith("" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day, Cell(sheet, 4, 23).StringCellValue);
+            Assert.StartsWith(DateTime.Now.ToString("yyyyMMdd"), Cell(sheet, 4, 23).StringCellValue);
             for (int roll = 1; roll <= 10; roll++)
             {
                 Assert.Equal("R" + roll, Cell(sheet, 10 + roll, 1).StringCellValue);
@@ -100,15 +100,12 @@ namespace WPFExcelReport.Tests
         }
 
         [Fact]
-        public void DeliveryNote_MetresNotANumber_StopsThereLogsAndStillSaves()
+        public void DeliveryNote_MetresNotANumber_LogsAndSavesNothing()
         {
             Forget("BADMTR");
-            HSSFWorkbook book = null;
-            string log = DataTests.Logged(() => book = Note("BADMTR", "A100-12-3", Rolls("1.5", "2.5", "x", "4"), "JustExcel"));
+            string log = DataTests.Logged(() => Assert.Throws<FormatException>(() => Note("BADMTR", "A100-12-3", Rolls("1.5", "2.5", "x", "4"), "JustExcel")));
             Assert.Contains("ERROR", log);
-            ISheet sheet = book.GetSheetAt(0);
-            Assert.Equal("R2", Cell(sheet, 12, 1).StringCellValue);
-            Assert.Null(Cell(sheet, 13, 1));
+            Assert.Empty(Directory.GetFiles(".", "*BADMTR*.xls"));
         }
 
         [Fact]

@@ -73,7 +73,7 @@ namespace WPFExcelReport
                 int currentPages = 0;
                 int currentCopys = 0; //每张纸的份数
                 int currentMaxRows = 26;         //每页可记录的行数  
-                int currentMaxRows1 = 11;        //每页记录数达到阈值就需把纸翻页
+                int pageFirstRow = 11;        //本页第一条记录所在的行，每块记满10条回到此行
                 currentRow = startRow;
                 bool isfirstrow = true;
                 decimal MTR_value = 0;
@@ -89,9 +89,9 @@ namespace WPFExcelReport
 
                     // Fires when the row reaches 10 past the block start, e.g. row 21 on page 0,
                     // which moves filling to the next block.
-                    if (currentRow - currentMaxRows1 == 10)
+                    if (currentRow - pageFirstRow == 10)
                     {
-                        currentRow = currentMaxRows1;
+                        currentRow = pageFirstRow;
                         startCell = startCell + 7;
                         currentCopys = currentCopys + 1;
                         if (currentCopys == 4)
@@ -100,7 +100,7 @@ namespace WPFExcelReport
                             currentPages = currentPages + 1;
                             // E.g. page 1: 1*26+10+1 = 37, which also becomes the new block start.
                             currentRow = (currentPages * currentMaxRows + startRow + 1);
-                            currentMaxRows1 = currentRow;
+                            pageFirstRow = currentRow;
                          
                             startCell = 1;
                             exAgent.SetCellValue(currentRow - 3, startCell, this.FACTORY, false);

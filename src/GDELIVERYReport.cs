@@ -152,13 +152,12 @@ namespace WPFExcelReport
         }
         public void GetGDELIVERYReport(String fileType)
         {
-            string sheetName = "";
+            string bookFile = "";
             string SheetNameByOrderNo = "";
-            string file = "GDELIVERY";
+            string templateSheet = "GDELIVERY";
 
             string FileName = "";
-            string FileNoExt = fileType;
-            switch (FileNoExt)
+            switch (fileType)
             {
                 case "EXCEL":
                     FileName = this.strExcelFile;
@@ -167,9 +166,9 @@ namespace WPFExcelReport
                     exAgent.strExcelFile = this.strExcelFile;
                     // One workbook per factory and day; the sheet name adds article, batch and
                     // time, so each note issued that day gets its own sheet.
-                    sheetName = @"C:\obvezo.w\Report\发货单\" + FACTORY + DATE + ".xls";
+                    bookFile = @"C:\obvezo.w\Report\发货单\" + FACTORY + DATE + ".xls";
                     SheetNameByOrderNo = ARTICLE + "-" + WBBDPART+"-"+System.DateTime.Now.ToShortTimeString().Replace(":", "");
-                    exAgent.CreateNewSheet(sheetName, file, SheetNameByOrderNo, "", "");
+                    exAgent.CreateNewSheet(bookFile, templateSheet, SheetNameByOrderNo, "", "");
 
                     FillInWBBST(dsSource.Tables["WBBST"]);
                     break;
@@ -189,7 +188,7 @@ namespace WPFExcelReport
                 if (PrintType == "OpenExcel")
                 {
                     // Opens the saved file only after Close has released it.
-                    Process.Start("EXCEL.EXE", sheetName);
+                    Process.Start("EXCEL.EXE", bookFile);
                 }
 
             }

@@ -35,9 +35,6 @@ namespace WPFExcelReport
             DataSet dsReturn = new DataSet();
             DataSet dsProxy = new DataSet();
 
-
-            DataTable dt = null;
-            
             try
             {
                 orlReadCommand = OracleDB.CreateCommand();
@@ -66,8 +63,6 @@ namespace WPFExcelReport
                 if (dsProxy.Tables.Count > 0)
                 {
                     dsProxy.Tables[0].TableName = cTable;
-                    dt = dsProxy.Tables[0];
-                    dt.TableName = cTable;
                     String drColumn;
                     foreach (DataRow dr in dsProxy.Tables[cTable].Rows)
                     {

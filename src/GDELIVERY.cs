@@ -154,8 +154,7 @@ namespace WPFExcelReport {
             dwWBBST["WBEWBUCHUHR"] = dwABPOS["WBEWBUCHUHR"];
             // Checked means only rolls from the same AM/PM half as the selected group; unchecked
             // ignores the half.
-            string ERLKZ = txtERLKZ.IsChecked.Value.ToString();
-            if( ERLKZ =="True")
+            if (txtERLKZ.IsChecked.Value)
             {
                 dwWBBST["WBBERLKZ"] = "J";
             }

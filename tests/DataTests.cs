@@ -79,7 +79,7 @@ namespace WPFExcelReport.Tests
             data.ImportDataTable(setUI, dsResult.Tables[0]);
         }
 
-        /// <summary>The query job as btnUpdate_Click runs it, after InitDataBinding gave WBBEW its columns.</summary>
+        /// <summary>The query as btnUpdate_Click runs it, after InitDataBinding gave WBBEW its columns.</summary>
         static DataSet Query(GDELIVERYData data)
         {
             DataSet setUI = new DataSet();
